@@ -12,7 +12,7 @@ namespace Cyrivan.Bili
         /// Posted to the login window so its message loop ends, since a plain close is not
         /// received.
         /// </summary>
-        private const uint WM_QUIT = 0x0010; //退出消息
+        private const uint WM_QUIT = 0x0012; //退出消息
 
         [DllImport(NativeLibraryName, EntryPoint = "init", CharSet = CharSet.Unicode)]
         public static extern bool Init(System.IntPtr config);
