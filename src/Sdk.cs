@@ -24,6 +24,8 @@ namespace Cyrivan.Bili
         static string QtPath { get => Path.Combine(Application.dataPath, PluginDirForBuild); }
         IntPtr ptrConfig;
         static Sdk instance;
+        // Kept so the native side's pointer stays valid after a garbage collection.
+        static readonly Native.MsgCallBack msgCallBack = OnMsg;
 
         /// <summary>
         /// JSON handed to the native Init; "env" points at the built player's plugin folder, so it
@@ -98,7 +100,7 @@ namespace Cyrivan.Bili
             //初始化
             Native.Init(ptrConfig);
             //设置回调
-            Native.RegisterMsgCallback(OnMsg);
+            Native.RegisterMsgCallback(msgCallBack);
         }
 
         public void ShowLoginWindow()
@@ -157,19 +159,17 @@ namespace Cyrivan.Bili
             if (cmd == CommonMsgType.Danmu)
             {
                 var chatInfo = data.ToObject<ChatInfo>();
-                // Unlike the connection branches, this uses instance without a null check, so a
-                // message after Terminate throws.
-                instance.OnChat(chatInfo);
+                instance?.OnChat(chatInfo);
             }
             else if (cmd == CommonMsgType.Gift)
             {
                 var gift = data.ToObject<GiftInfo>();
-                instance.OnGift(gift);
+                instance?.OnGift(gift);
             }
             else if (cmd == CommonMsgType.SupperChat)
             {
                 var superChat = data.ToObject<SupperChatInfo>();
-                instance.OnSupperChat(superChat);
+                instance?.OnSupperChat(superChat);
             }
             else
             {

@@ -104,4 +104,24 @@ public class SdkTests : IDisposable
         Assert.Equal("connected", Assert.Single(raised));
         Assert.DoesNotContain("只能初始化一次", log.ToString());
     }
+
+    [Fact]
+    public void CallbackOutlivesAGarbageCollection()
+    {
+        var sdk = Joined();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+        Emit(3, "");
+        sdk.Terminate();
+        Assert.Equal("connected", Assert.Single(raised));
+    }
+
+    [Fact]
+    public void ChatAfterTerminateRaisesNothing()
+    {
+        Joined().Terminate();
+        Emit(1, Chat);
+        Assert.Empty(raised);
+    }
 }
