@@ -7,12 +7,13 @@ namespace UnityEngine
 {
     public static class Application
     {
+        static string Executable => Process.GetCurrentProcess().MainModule.FileName;
+
         /// <summary>File name of the running executable, as a player's executable carries its product's name.</summary>
-        public static string productName => Path.GetFileName(Process.GetCurrentProcess().MainModule.FileName);
+        public static string productName => Path.GetFileName(Executable);
 
         /// <summary>"&lt;program's folder&gt;/&lt;productName&gt;_Data", as a player lays it out.</summary>
-        public static string dataPath =>
-            Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), productName + "_Data");
+        public static string dataPath => Path.Combine(Path.GetDirectoryName(Executable), productName + "_Data");
     }
 
     public static class Debug
