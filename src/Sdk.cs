@@ -187,9 +187,9 @@ namespace Cyrivan.Bili
             ChatEvent?.Invoke(chatInfo);
         }
 
-        void OnGift(GiftInfo dyGiftInfo)
+        void OnGift(GiftInfo giftInfo)
         {
-            GiftEvent?.Invoke(dyGiftInfo);
+            GiftEvent?.Invoke(giftInfo);
         }
     }
 }
